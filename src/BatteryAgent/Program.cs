@@ -134,17 +134,17 @@ namespace BatteryAgent
                         else
                         {
                             // Bytes are reversed so byte 0 becomes the least significant; the hex
-                            // digits are then parsed as a decimal number, so bytes 0x10,0x00 give
-                            // "0010" and the value 10, not 16.
+                            // digits are then parsed as hex, so bytes 0x10,0x00 give "0010" and
+                            // the value 16.
                             byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""));
+                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
                                 SafetyStatus = Convert.ToString(intvalue_12Byte);
                             }
                             else
                             {
-                                SafetyStatus = Judges.SafetyStatusJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""))));
+                                SafetyStatus = Judges.SafetyStatusJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }
                         }
 
@@ -160,12 +160,12 @@ namespace BatteryAgent
                             byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""));
+                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
                                 SafetyAlert = Convert.ToString(intvalue_12Byte);
                             }
                             else
                             {
-                                SafetyAlert = Judges.SafetyAlertJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""))));
+                                SafetyAlert = Judges.SafetyAlertJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }
                         }
 
@@ -181,12 +181,12 @@ namespace BatteryAgent
                             byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""));
+                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
                                 PFStatus = Convert.ToString(intvalue_12Byte);
                             }
                             else 
                             {
-                                PFStatus = Judges.PFStatusJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""))));
+                                PFStatus = Judges.PFStatusJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }                            
                         }
 
@@ -202,12 +202,12 @@ namespace BatteryAgent
                             byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""));
+                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
                                 PFAlert = Convert.ToString(intvalue_12Byte);
                             }
                             else
                             {
-                                PFAlert = Judges.PFAlertJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""))));
+                                PFAlert = Judges.PFAlertJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }
                         }                        
 
@@ -215,8 +215,8 @@ namespace BatteryAgent
                         // yields 0 rather than the previous register's value.
                         nData = 0;
                         oPeldatixGenericFunctionEx.AccessBatteryRegister_Read(0x16, ref nData);
-                        // Bit i of the status word lands at index i, so index 14 and index 11
-                        // below test bits 14 and 11.
+                        // Bit i of the status word lands at index i, so index 14 and index 15
+                        // below test bits 14 (Terminate Charge) and 15 (Overcharged Alarm).
                         var BatteryStatusBinaryArray = ConventTheByteToBinaryArray(nData);
                         if (sdr==false)
                         {
@@ -227,7 +227,7 @@ namespace BatteryAgent
                             BatteryStatus = Judges.BatteryStatusJudge(BatteryStatusBinaryArray);
                         }
                                                     
-                        bool OCA = BatteryStatusBinaryArray[11] == 1;
+                        bool OCA = BatteryStatusBinaryArray[15] == 1;
                         // When either bit is set the pack is judged PF at once and the identity,
                         // capacity and voltage reads are skipped; those slots stay empty in the
                         // output.
@@ -325,17 +325,17 @@ namespace BatteryAgent
                             oPeldatixGenericFunctionEx.AccessBatteryRegister_Set(0, 0x54);
                             bTextBuff = new Byte[32];
                             oPeldatixGenericFunctionEx.AccessBatteryRegister_BlockRead(0x23, ref bTextBuff);
-                            // Only the first two bytes are used, reversed and hex-as-decimal
-                            // parsed the same way as the safety registers.
+                            // Only the first two bytes are used, reversed and parsed as hex the
+                            // same way as the safety registers.
                             var OperationStatusArray = new byte[] { bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(OperationStatusArray).Replace("-", ""));
+                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(OperationStatusArray).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
                                 OperationStatus = Convert.ToString(intvalue_12Byte);
                             }
                             else
                             {
-                                OperationStatus = Judges.OperationStatusJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(OperationStatusArray).Replace("-", ""))));
+                                OperationStatus = Judges.OperationStatusJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(OperationStatusArray).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }
 
                             byte cmd = 6;
