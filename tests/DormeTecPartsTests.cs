@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using Xunit;
+using DormeTec;
+
+namespace BatteryDiag.Tests
+{
+    public class DormeTecPartsTests
+    {
+        static DormeTecPartsTests()
+        {
+            string battery = Path.GetTempFileName();
+            File.WriteAllLines(battery, new[] { "WmiMajorVersion=2", "ECA4=65", "17=01F4", "21=Pack 4S1P", "MAC53=11 22 33 44" });
+            Environment.SetEnvironmentVariable("STUB_BATTERY", battery);
+        }
+
+        [Fact]
+        public void MemoryAccessReadsAWordTheNameAndAStatusBlockFromTheBattery()
+        {
+            MemoryAccess memory = new MemoryAccess();
+
+            Assert.True(memory.bMIOSupportWMI20);
+            Assert.Equal(500, memory.RunSMBusCommandAndGetDate("17"));
+            Assert.Equal("Pack 4S1P", memory.RunSMBusCommandAndGetDate("21", 0x20).TrimEnd('\0'));
+            Assert.Equal(new[] { 0x22, 0x11, 0x44, 0x33 }, memory.RunSMBusCommandAndGetPFAndOPerationStatus("53"));
+        }
+
+        [Fact]
+        public void MemoryAccessGivesMinusOneForARegisterTheBatteryLacks()
+        {
+            Assert.Equal(-1, new MemoryAccess().RunSMBusCommandAndGetDate("18"));
+        }
+
+        [Fact]
+        public void CIINIFileReadsAKeyOfASectionAndGivesNullForWhatIsMissing()
+        {
+            string ini = Path.GetTempFileName();
+            File.WriteAllLines(ini, new[] { "[Other]", "ReplaceThresholdCapacity=1", "[Threshold]", "ReplaceThresholdCapacity = 60" });
+            CIINIFile file = new CIINIFile(ini);
+
+            Assert.Equal("60", file.Read("ReplaceThresholdCapacity", "Threshold"));
+            Assert.Null(file.Read("WarningThresholdCapacity", "Threshold"));
+            Assert.Null(file.Read("ReplaceThresholdCapacity", "Missing"));
+        }
+    }
+}
