@@ -68,7 +68,7 @@ namespace DormeTec {
         static void Main(string[] args)
         {
             // Standard output is silenced while the hardware libraries run so their chatter cannot
-            // mix into the report. It is reopened just before the result is written.
+            // mix into the report. It is reopened just before a report, Error included, is written.
             Console.SetOut(new StreamWriter(Stream.Null));
             // create tool 
             m_MemIO = new MemoryAccess();
@@ -166,7 +166,6 @@ namespace DormeTec {
 
 
             // display result
-            Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
 
             // Exit code 1 means PF or Error. Green, Yellow and Red all exit with 0, so callers
             // must read JudgementResult to tell them apart.
@@ -193,6 +192,7 @@ namespace DormeTec {
         // decide the result should to set file log or to console
         private static void SetLogConfigAndLog(bool showConsole, String result, String logPath)
         {         
+            Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
             if (!showConsole)
             {
                 logtofile.SetFullPath(logPath);
