@@ -27,7 +27,7 @@ namespace PowerHost
                 .Select(line => line.Split('#')[0].Trim())
                 .Where(line => line.StartsWith("ChargeStatus=", StringComparison.OrdinalIgnoreCase))
                 .Select(line => line.Substring("ChargeStatus=".Length).Trim())
-                .FirstOrDefault();
+                .LastOrDefault();
             ConstructorInfo constructor = typeof(PowerStatus).GetConstructors(BindingFlags.Instance | BindingFlags.NonPublic)[0];
             __result = (PowerStatus)constructor.Invoke(new object[] { (BatteryChargeStatus)Convert.ToInt32(chargeStatus ?? "128"), -1, 1f, -1, PowerLineStatus.Unknown });
             return false;
