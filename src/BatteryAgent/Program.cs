@@ -124,7 +124,7 @@ namespace BatteryAgent
 
                         bTextBuff = new Byte[32];
                         oPeldatixGenericFunctionEx.AccessBatteryRegister_BlockRead(0x23, ref bTextBuff);
-                        int intvalue_12Byte = 0;
+                        ulong intvalue_12Byte = 0;
                         // An all-zero first eight bytes is reported as "0" for SafetyStatus and
                         // PFStatus but "NA" for the two alert registers.
                         if (bTextBuff[7] == 0 && bTextBuff[6] == 0 && bTextBuff[5] == 0 && bTextBuff[4] == 0 && bTextBuff[3] == 0 && bTextBuff[2] == 0 && bTextBuff[1] == 0 && bTextBuff[0] == 0)
@@ -135,16 +135,16 @@ namespace BatteryAgent
                         {
                             // Bytes are reversed so byte 0 becomes the least significant; the hex
                             // digits are then parsed as hex, so bytes 0x10,0x00 give "0010" and
-                            // the value 16.
+                            // the value 16. All eight bytes are shown; -sdr decodes the low 32 bits.
                             byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
+                                intvalue_12Byte = UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
                                 SafetyStatus = Convert.ToString(intvalue_12Byte);
                             }
                             else
                             {
-                                SafetyStatus = Judges.SafetyStatusJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
+                                SafetyStatus = Judges.SafetyStatusJudge(ConventTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }
                         }
 
@@ -160,12 +160,12 @@ namespace BatteryAgent
                             byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
+                                intvalue_12Byte = UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
                                 SafetyAlert = Convert.ToString(intvalue_12Byte);
                             }
                             else
                             {
-                                SafetyAlert = Judges.SafetyAlertJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
+                                SafetyAlert = Judges.SafetyAlertJudge(ConventTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }
                         }
 
@@ -181,12 +181,12 @@ namespace BatteryAgent
                             byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
+                                intvalue_12Byte = UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
                                 PFStatus = Convert.ToString(intvalue_12Byte);
                             }
                             else 
                             {
-                                PFStatus = Judges.PFStatusJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
+                                PFStatus = Judges.PFStatusJudge(ConventTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }                            
                         }
 
@@ -202,12 +202,12 @@ namespace BatteryAgent
                             byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
+                                intvalue_12Byte = UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
                                 PFAlert = Convert.ToString(intvalue_12Byte);
                             }
                             else
                             {
-                                PFAlert = Judges.PFAlertJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
+                                PFAlert = Judges.PFAlertJudge(ConventTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }
                         }                        
 
@@ -285,9 +285,9 @@ namespace BatteryAgent
                             bTextBuff = new Byte[32];
                             oPeldatixGenericFunctionEx.AccessBatteryRegister_BlockRead(0x23, ref bTextBuff);
                             // Bytes 12 and 13 form a little-endian tenths-of-kelvin value; if
-                            // either byte is zero the reading is treated as absent and printed as
+                            // both bytes are zero the reading is treated as absent and printed as
                             // NA.
-                            if (bTextBuff[12] != 0 && bTextBuff[13] != 0)
+                            if (bTextBuff[12] != 0 || bTextBuff[13] != 0)
                             {
                                 nData = ((ushort)(bTextBuff[12] & 0x00FF));
                                 nData += (ushort)((bTextBuff[13] << 8) & 0xFF00);
@@ -330,7 +330,7 @@ namespace BatteryAgent
                             var OperationStatusArray = new byte[] { bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = Int32.Parse(BitConverter.ToString(OperationStatusArray).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
+                                intvalue_12Byte = UInt64.Parse(BitConverter.ToString(OperationStatusArray).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
                                 OperationStatus = Convert.ToString(intvalue_12Byte);
                             }
                             else
