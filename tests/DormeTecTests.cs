@@ -130,6 +130,8 @@ namespace BatteryDiag.Tests
         [InlineData("WmiMajorVersion=1", "Error")]
         [InlineData("ChargeStatus=128", "Error")]
         [InlineData("17=", "Error")]
+        [InlineData("10=", "Error")]
+        [InlineData("21=", "Error")]
         public void APermanentFailureOrAnErrorIsReportedOnTheConsoleWithExitCodeOne(string change, string verdict)
         {
             Run run = DormeTec(Pack(change));

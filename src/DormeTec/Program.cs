@@ -258,7 +258,7 @@ namespace DormeTec {
         private static String DetectBatteryHealthByRuleAndReadData()
         {
             // Any path that leaves this method without an early return or an exception replaces
-            // this default with the matrix result.
+            // this default with the matrix result, or with Error when the name read failed.
             String result = "Green";
 
             try
@@ -548,10 +548,11 @@ namespace DormeTec {
                 }
                 // This is full-charge capacity as a percent of design. For example, 4200 * 100 /
                 // 6000 = 70. A design capacity of 0 yields Infinity or NaN rather than an
-                // exception.
-                double bJ_FC = ((Convert.ToDouble(FullChargeCapacity) * 100) / Convert.ToDouble(DesignCapacity));
+                // exception. A failed read (-1) of either capacity gives -1, judged Error.
+                double bJ_FC = ((int)FullChargeCapacity == -1 || (int)DesignCapacity == -1) ? -1 : ((Convert.ToDouble(FullChargeCapacity) * 100) / Convert.ToDouble(DesignCapacity));
 
-                String thresholdResult = CheckBatteryThresholdMatrix((int)CycleCount, bJ_FC, batteryStatusValue, judge_year);
+                // A failed name read stays Error; the matrix does not overrule it.
+                String thresholdResult = (result == "Error") ? "Error" : CheckBatteryThresholdMatrix((int)CycleCount, bJ_FC, batteryStatusValue, judge_year);
 
                 if (thresholdResult == "OK")
                 {
