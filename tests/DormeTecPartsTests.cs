@@ -26,9 +26,15 @@ namespace BatteryDiag.Tests
         }
 
         [Fact]
-        public void MemoryAccessGivesMinusOneForARegisterTheBatteryLacks()
+        public void MemoryAccessGivesMinusOneOrZerosForWhatTheBatteryLacksAndReleasesTheLock()
         {
-            Assert.Equal(-1, new MemoryAccess().RunSMBusCommandAndGetDate("18"));
+            MemoryAccess memory = new MemoryAccess();
+            byte[] lockRegister;
+
+            Assert.Equal(-1, memory.RunSMBusCommandAndGetDate("18"));
+            Assert.Equal(new int[4], memory.RunSMBusCommandAndGetPFAndOPerationStatus("55"));
+            new MSIWMIACPI2.WmiAcpiLib2().ExecuteWmiMethod(MSIWMIACPI2.WmiAcpiLib2.Methods.ReadEC, 0xbf, new byte[1], out lockRegister);
+            Assert.Equal(0, lockRegister[1] & 0x02);
         }
 
         [Fact]

@@ -429,9 +429,9 @@ namespace DormeTec
                     {
                         LogToFile.WriteLine(ex.Message);
                     }
-                    // Only the first four bytes are used, read little-endian. For example, 34 12
-                    // 00 00 gives 0x1234, which is 4660.
-                    return ((int)BitConverter.ToInt32(wordRes, 0));
+                    // Only the first two bytes are used, read little-endian. For example, 34 12
+                    // gives 0x1234, which is 4660.
+                    return ((int)BitConverter.ToUInt16(wordRes, 0));
                 }
                 else
                 {
@@ -769,6 +769,8 @@ namespace DormeTec
                             {
                                 if(i >= 3)
                                 {
+                                    // The lock bit set above is cleared before giving up.
+                                    _wmiAcpiLib.ExecuteWmiMethod(WmiAcpiLib2.Methods.MIO_WriteECRAM, 0xbf, new byte[] { Convert.ToByte(temp & 0xFD) }, out wmi_output);
                                     return new int[4];
                                 }
                                 else
@@ -961,6 +963,7 @@ namespace DormeTec
                                 {
                                     if (i >= 3)
                                     {
+                                        _wmiAcpiLib.ExecuteWmiMethod(WmiAcpiLib2.Methods.MIO_WriteECRAM, 0xbf, new byte[] { Convert.ToByte(temp & 0xFD) }, out wmi_output);
                                         return new int[4];
                                     }
                                     else
@@ -1119,7 +1122,7 @@ namespace DormeTec
                     SetEC(EC_HIGH, EC_Ram_Address);
                     SetEC(EC_LOW, "CF");
                     // The legacy path uses offset CF with value 10 as its lock. It is reset to 0
-                    // only at the end of the success path.
+                    // at the end, and when a status check below gives up.
                     SetEC(EC_DATA, "10");
                     Thread.Sleep(100);
 
@@ -1167,9 +1170,15 @@ namespace DormeTec
                     SetEC(EC_HIGH, EC_Ram_Address);
                     SetEC(EC_LOW, "1");
                     result = int.Parse(GetEC(EC_DATA, " "), System.Globalization.NumberStyles.HexNumber);
-                    // Only 128 lets the legacy sequence go on. Any other status returns four
-                    // zeros, and CF keeps the value 10.
-                    if (result != 128) { return new int[4]; }
+                    // Only 128 lets the legacy sequence go on. Any other status resets CF and
+                    // returns four zeros.
+                    if (result != 128)
+                    {
+                        SetEC(EC_HIGH, EC_Ram_Address);
+                        SetEC(EC_LOW, "CF");
+                        SetEC(EC_DATA, "0");
+                        return new int[4];
+                    }
 
                     //write ioport 0x68 index 2 value 0x16
                     SetEC(EC_HIGH, EC_Ram_Address);
@@ -1217,7 +1226,13 @@ namespace DormeTec
                     SetEC(EC_HIGH, EC_Ram_Address);
                     SetEC(EC_LOW, "1");
                     result = int.Parse(GetEC(EC_DATA, " "), System.Globalization.NumberStyles.HexNumber);
-                    if (result != 128) { return new int[4]; }
+                    if (result != 128)
+                    {
+                        SetEC(EC_HIGH, EC_Ram_Address);
+                        SetEC(EC_LOW, "CF");
+                        SetEC(EC_DATA, "0");
+                        return new int[4];
+                    }
                     Thread.Sleep(10);
                 }
 
@@ -1429,8 +1444,8 @@ namespace DormeTec
                             break;
                         }
                     }
-                    // Little-endian: the first four bytes of the stitched buffer make the result.
-                    return ((int)BitConverter.ToInt32(wordRes, 0));
+                    // Little-endian: the first two bytes of the stitched buffer make the result.
+                    return ((int)BitConverter.ToUInt16(wordRes, 0));
                 }
                 else
                 {
@@ -1733,7 +1748,7 @@ namespace DormeTec
                     // All 32 bytes are decoded, including any zero bytes after the text, so the
                     // returned string can carry NUL characters.
                     String buff = Encoding.Default.GetString(wordRes);
-                    buff.Trim();
+                    buff = buff.Trim();
 
                     return Convert.ToString(buff);
                 }
@@ -2000,7 +2015,7 @@ namespace DormeTec
                     // Decodes all 32 bytes with the default code page, including any trailing zero
                     // bytes.
                     String buff = Encoding.Default.GetString(wordRes);
-                    buff.Trim();
+                    buff = buff.Trim();
 
                     return Convert.ToString(buff);
                 }

@@ -158,7 +158,9 @@ namespace MSIWMIACPI2
                 }
                 else
                 {
-                    FillDataBuffer(BitConverter.GetBytes(Convert.ToUInt16(word, 16)));
+                    // A read word sets the first two data bytes only; the rest keep what an
+                    // earlier transaction left there.
+                    Array.Copy(BitConverter.GetBytes(Convert.ToUInt16(word, 16)), 0, ecRam, DataBuffer, 2);
                 }
             }
             else if (protocolByte == 0x0B)
