@@ -10,7 +10,7 @@ namespace BatteryDiag.Tests
     {
         static int[] Bits(int data)
         {
-            return Program.ConventTheByteToBinaryArray(data);
+            return Program.ConvertTheByteToBinaryArray(data);
         }
 
         [Fact]

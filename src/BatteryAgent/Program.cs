@@ -47,12 +47,12 @@ namespace BatteryAgent
             if (help==false)
             {
 /*=========================================================================================================================================*/
-                string[] Reault = new string[25];
+                string[] Result = new string[25];
 
                 DateTime AgentDate = DateTime.Now;
                 string BatteryName="";
                 string BatterySerialNumber="";
-                string JudgementResualt;
+                string JudgementResult;
                 DateTime ManufacturerDate=DateTime.Parse("1980/01/01");
                 int CycleCount;
                 int FullChargeCapacity;
@@ -83,22 +83,19 @@ namespace BatteryAgent
 
                     int nData = 0;
                     Byte[] bTextBuff = new Byte[32];
-                    // The names are crossed: ACStatus holds the CheckDC result (1 when a battery
-                    // is reported present) and DCStatus holds the CheckAC result (1 on AC line, 0
-                    // off, 2 when the query fails).
-                    int ACStatus = WinApiEx.CheckDC();
-                    int DCStatus = WinApiEx.CheckAC();
+                    int DCStatus = WinApiEx.CheckDC();
+                    int ACStatus = WinApiEx.CheckAC();
 
                     // No battery reported means the packs cannot be read, so the result is Error
                     // and the register reads below are skipped.
-                    if (ACStatus==0)
+                    if (DCStatus==0)
                     {
                         PowerStatus = "Error";
                     }
-                    else if (DCStatus == 1)
+                    else if (ACStatus == 1)
                     {
                         PowerStatus = "AC";
-                    } else if (DCStatus==0 && ACStatus==1)
+                    } else if (ACStatus==0 && DCStatus==1)
                     {
                         PowerStatus = "DC";
                     } else
@@ -108,11 +105,11 @@ namespace BatteryAgent
 
                     if (PowerStatus == "Error")
                     {
-                        JudgementResualt = "Error";
+                        JudgementResult = "Error";
                         // The array keeps the fixed 25-slot order that DisplayOrOutput labels by
                         // index; only the date, the judgement and RunTime "0" are filled here.
-                        Reault = new string[] { AgentDate.ToString("yyyy/MM/dd HH:mm:ss"),"", "", JudgementResualt, "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "0", "" };
-                        DisplayOrOutput(output, sdr, Reault);
+                        Result = new string[] { AgentDate.ToString("yyyy/MM/dd HH:mm:ss"),"", "", JudgementResult, "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "0", "" };
+                        DisplayOrOutput(output, sdr, Result);
                     }
                     else
                     {
@@ -124,7 +121,7 @@ namespace BatteryAgent
 
                         bTextBuff = new Byte[32];
                         oPeldatixGenericFunctionEx.AccessBatteryRegister_BlockRead(0x23, ref bTextBuff);
-                        ulong intvalue_12Byte = 0;
+                        ulong registerValue = 0;
                         // An all-zero first eight bytes is reported as "0" for SafetyStatus and
                         // PFStatus but "NA" for the two alert registers.
                         if (bTextBuff[7] == 0 && bTextBuff[6] == 0 && bTextBuff[5] == 0 && bTextBuff[4] == 0 && bTextBuff[3] == 0 && bTextBuff[2] == 0 && bTextBuff[1] == 0 && bTextBuff[0] == 0)
@@ -136,15 +133,15 @@ namespace BatteryAgent
                             // Bytes are reversed so byte 0 becomes the least significant; the hex
                             // digits are then parsed as hex, so bytes 0x10,0x00 give "0010" and
                             // the value 16. All eight bytes are shown; -sdr decodes the low 32 bits.
-                            byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
+                            byte[] registerBytes = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
-                                SafetyStatus = Convert.ToString(intvalue_12Byte);
+                                registerValue = UInt64.Parse(BitConverter.ToString(registerBytes).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
+                                SafetyStatus = Convert.ToString(registerValue);
                             }
                             else
                             {
-                                SafetyStatus = Judges.SafetyStatusJudge(ConventTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
+                                SafetyStatus = Judges.SafetyStatusJudge(ConvertTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(registerBytes).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }
                         }
 
@@ -157,15 +154,15 @@ namespace BatteryAgent
                         }
                         else
                         {
-                            byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
+                            byte[] registerBytes = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
-                                SafetyAlert = Convert.ToString(intvalue_12Byte);
+                                registerValue = UInt64.Parse(BitConverter.ToString(registerBytes).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
+                                SafetyAlert = Convert.ToString(registerValue);
                             }
                             else
                             {
-                                SafetyAlert = Judges.SafetyAlertJudge(ConventTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
+                                SafetyAlert = Judges.SafetyAlertJudge(ConvertTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(registerBytes).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }
                         }
 
@@ -178,15 +175,15 @@ namespace BatteryAgent
                         }
                         else
                         {
-                            byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
+                            byte[] registerBytes = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
-                                PFStatus = Convert.ToString(intvalue_12Byte);
+                                registerValue = UInt64.Parse(BitConverter.ToString(registerBytes).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
+                                PFStatus = Convert.ToString(registerValue);
                             }
                             else 
                             {
-                                PFStatus = Judges.PFStatusJudge(ConventTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
+                                PFStatus = Judges.PFStatusJudge(ConvertTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(registerBytes).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }                            
                         }
 
@@ -199,15 +196,15 @@ namespace BatteryAgent
                         }
                         else
                         {
-                            byte[] intvalue = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
+                            byte[] registerBytes = new byte[] { bTextBuff[7], bTextBuff[6], bTextBuff[5], bTextBuff[4], bTextBuff[3], bTextBuff[2], bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
-                                PFAlert = Convert.ToString(intvalue_12Byte);
+                                registerValue = UInt64.Parse(BitConverter.ToString(registerBytes).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
+                                PFAlert = Convert.ToString(registerValue);
                             }
                             else
                             {
-                                PFAlert = Judges.PFAlertJudge(ConventTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(intvalue).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
+                                PFAlert = Judges.PFAlertJudge(ConvertTheByteToBinaryArray((int)UInt64.Parse(BitConverter.ToString(registerBytes).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }
                         }                        
 
@@ -217,7 +214,7 @@ namespace BatteryAgent
                         oPeldatixGenericFunctionEx.AccessBatteryRegister_Read(0x16, ref nData);
                         // Bit i of the status word lands at index i, so index 14 and index 15
                         // below test bits 14 (Terminate Charge) and 15 (Overcharged Alarm).
-                        var BatteryStatusBinaryArray = ConventTheByteToBinaryArray(nData);
+                        var BatteryStatusBinaryArray = ConvertTheByteToBinaryArray(nData);
                         if (sdr==false)
                         {
                             BatteryStatus = nData.ToString("X");
@@ -233,9 +230,9 @@ namespace BatteryAgent
                         // output.
                         if (BatteryStatusBinaryArray[14] == 1 || OCA)
                         { 
-                            JudgementResualt = "PF";
-                            Reault = new string[] { AgentDate.ToString("yyyy/MM/dd HH:mm:ss"), "", "", "PF", "", "", "", "", "", "", "", "", "", "", "", "", BatteryStatus, SafetyStatus, SafetyAlert, PFStatus.ToString(), PFAlert, "", "", "", "" };
-                            DisplayOrOutput(output, sdr, Reault);                            
+                            JudgementResult = "PF";
+                            Result = new string[] { AgentDate.ToString("yyyy/MM/dd HH:mm:ss"), "", "", "PF", "", "", "", "", "", "", "", "", "", "", "", "", BatteryStatus, SafetyStatus, SafetyAlert, PFStatus.ToString(), PFAlert, "", "", "", "" };
+                            DisplayOrOutput(output, sdr, Result);                            
                         }                        
                         else
                         {
@@ -330,12 +327,12 @@ namespace BatteryAgent
                             var OperationStatusArray = new byte[] { bTextBuff[1], bTextBuff[0] };
                             if (sdr == false)
                             {
-                                intvalue_12Byte = UInt64.Parse(BitConverter.ToString(OperationStatusArray).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
-                                OperationStatus = Convert.ToString(intvalue_12Byte);
+                                registerValue = UInt64.Parse(BitConverter.ToString(OperationStatusArray).Replace("-", ""), System.Globalization.NumberStyles.HexNumber);
+                                OperationStatus = Convert.ToString(registerValue);
                             }
                             else
                             {
-                                OperationStatus = Judges.OperationStatusJudge(ConventTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(OperationStatusArray).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
+                                OperationStatus = Judges.OperationStatusJudge(ConvertTheByteToBinaryArray(Int32.Parse(BitConverter.ToString(OperationStatusArray).Replace("-", ""), System.Globalization.NumberStyles.HexNumber)));
                             }
 
                             byte cmd = 6;
@@ -357,36 +354,36 @@ namespace BatteryAgent
 
                             // Capacity ratio as a percentage; 4200 of 5000 gives 84. A zero design
                             // capacity gives infinity or NaN, which never passes a <= test.
-                            var number = (((float)FullChargeCapacity / (float)DesignCapacity))*100;
-                            var nyear = AgentDate.Year - ManufacturerDate.Year;
+                            var capacityPercent = (((float)FullChargeCapacity / (float)DesignCapacity))*100;
+                            var ageYears = AgentDate.Year - ManufacturerDate.Year;
                             // Each slot is null when BATDIAG.ini or its key is missing, and the
                             // Parse calls below then throw into the outer catch, so no result is
                             // printed.
-                            string[] judgesvalue = ReturnBATDIAGValue();
-                            bool start1 = (number <= double.Parse(judgesvalue[0]) || CycleCount >= int.Parse(judgesvalue[1]) || nyear >= int.Parse(judgesvalue[2]));
-                            bool start2 = (number <= double.Parse(judgesvalue[3])) && (CycleCount >= int.Parse(judgesvalue[4]));
-                            bool start3 = (number <= double.Parse(judgesvalue[5]) || CycleCount >= int.Parse(judgesvalue[6]) || nyear >= int.Parse(judgesvalue[7]));
-                            bool start4 = (number <= double.Parse(judgesvalue[8])) && (CycleCount >= int.Parse(judgesvalue[9]));
+                            string[] thresholds = ReturnBATDIAGValue();
+                            bool redAny = (capacityPercent <= double.Parse(thresholds[0]) || CycleCount >= int.Parse(thresholds[1]) || ageYears >= int.Parse(thresholds[2]));
+                            bool redBoth = (capacityPercent <= double.Parse(thresholds[3])) && (CycleCount >= int.Parse(thresholds[4]));
+                            bool yellowAny = (capacityPercent <= double.Parse(thresholds[5]) || CycleCount >= int.Parse(thresholds[6]) || ageYears >= int.Parse(thresholds[7]));
+                            bool yellowBoth = (capacityPercent <= double.Parse(thresholds[8])) && (CycleCount >= int.Parse(thresholds[9]));
 
                             // Red is checked before Yellow, so a pack meeting both sets of
                             // thresholds is Red. Each pair is one OR-of-three rule plus one
                             // AND-of-two rule.
-                            if(start1 || start2)
+                            if(redAny || redBoth)
                             {
-                                JudgementResualt = "Red";
+                                JudgementResult = "Red";
                             }
-                            else if(start3||start4)
+                            else if(yellowAny||yellowBoth)
                             {
-                                JudgementResualt = "Yellow";
+                                JudgementResult = "Yellow";
                             }
                             else
                             {
-                                JudgementResualt = "Green";
+                                JudgementResult = "Green";
                             }
 
-                            Reault = new string[] { AgentDate.ToString("yyyy/MM/dd HH:mm:ss"), BatteryName, BatterySerialNumber, JudgementResualt, ManufacturerDate.ToString("yyyy/MM/dd"), CycleCount.ToString(), FullChargeCapacity.ToString(), DesignCapacity.ToString(), BatteryCellThermal, BatteryFETThermal, BatteryRSOC.ToString(), CellVoltage1.ToString(), CellVoltage2.ToString(), CellVoltage3.ToString(), CellVoltage4.ToString(), PackVoltage.ToString(), BatteryStatus, SafetyStatus, SafetyAlert, PFStatus.ToString(), PFAlert, OperationStatus.ToString(), StopChargingThreshold.ToString(), RunTime.ToString(), PowerStatus }; 
+                            Result = new string[] { AgentDate.ToString("yyyy/MM/dd HH:mm:ss"), BatteryName, BatterySerialNumber, JudgementResult, ManufacturerDate.ToString("yyyy/MM/dd"), CycleCount.ToString(), FullChargeCapacity.ToString(), DesignCapacity.ToString(), BatteryCellThermal, BatteryFETThermal, BatteryRSOC.ToString(), CellVoltage1.ToString(), CellVoltage2.ToString(), CellVoltage3.ToString(), CellVoltage4.ToString(), PackVoltage.ToString(), BatteryStatus, SafetyStatus, SafetyAlert, PFStatus.ToString(), PFAlert, OperationStatus.ToString(), StopChargingThreshold.ToString(), RunTime.ToString(), PowerStatus }; 
 
-                            DisplayOrOutput(output, sdr, Reault);                                              
+                            DisplayOrOutput(output, sdr, Result);                                              
                             
                         }
 
@@ -394,9 +391,9 @@ namespace BatteryAgent
                     
 
                 }
-                catch (Exception Exception)
+                catch (Exception ex)
                 {
-                    Console.WriteLine(Exception.ToString());
+                    Console.WriteLine(ex.ToString());
                 }
             }//if help ==false
 
@@ -406,33 +403,33 @@ namespace BatteryAgent
         /// Prefixes each of the 25 slots with its field name as a quoted CSV pair; the array must
         /// have exactly 25 entries in that order. The input array is modified in place.
         /// </summary>
-        public static bool DisplayOrOutput(bool output, bool sdr, string[] Reault)
+        public static bool DisplayOrOutput(bool output, bool sdr, string[] Result)
         {
-            Reault[0] = "\"AgentDateTime\",\"" + Reault[0] + "\"";
-            Reault[1] = "\"BatteryName\",\"" + Reault[1] + "\"";
-            Reault[2] = "\"BatterySerialNumber\",\"" + Reault[2] + "\"";
-            Reault[3] = "\"JudgementResult\",\"" + Reault[3] + "\"";
-            Reault[4] = "\"ManufacturerDate\",\"" + Reault[4] + "\"";
-            Reault[5] = "\"CycleCount\",\"" + Reault[5] + "\"";
-            Reault[6] = "\"FullChargeCapacity\",\"" + Reault[6] + "\"";
-            Reault[7] = "\"DesignCapacity\",\"" + Reault[7] + "\"";
-            Reault[8] = "\"BatteryCellThermal\",\"" + Reault[8] + "\"";
-            Reault[9] = "\"BatteryFETThermal\",\"" + Reault[9] + "\"";
-            Reault[10] = "\"BatteryRSOC\",\"" + Reault[10] + "\"";
-            Reault[11] = "\"CellVoltage1\",\"" + Reault[11] + "\"";
-            Reault[12] = "\"CellVoltage2\",\"" + Reault[12] + "\"";
-            Reault[13] = "\"CellVoltage3\",\"" + Reault[13] + "\"";
-            Reault[14] = "\"CellVoltage4\",\"" + Reault[14] + "\"";
-            Reault[15] = "\"PackVoltage\",\"" + Reault[15] + "\"";
-            Reault[16] = "\"BatteryStatus\",\"" + Reault[16] + "\"";
-            Reault[17] = "\"SafetyStatus\",\"" + Reault[17] + "\"";
-            Reault[18] = "\"SafetyAlert\",\"" + Reault[18] + "\"";
-            Reault[19] = "\"PFStatus\",\"" + Reault[19] + "\"";
-            Reault[20] = "\"PFAlert\",\"" + Reault[20] + "\"";
-            Reault[21] = "\"OperationStatus\",\"" + Reault[21] + "\"";
-            Reault[22] = "\"StopChargingThreshold\",\"" + Reault[22] + "\"";
-            Reault[23] = "\"RunTime\",\"" + Reault[23] + "\"";
-            Reault[24] = "\"PowerStatus\",\"" + Reault[24] + "\"";
+            Result[0] = "\"AgentDateTime\",\"" + Result[0] + "\"";
+            Result[1] = "\"BatteryName\",\"" + Result[1] + "\"";
+            Result[2] = "\"BatterySerialNumber\",\"" + Result[2] + "\"";
+            Result[3] = "\"JudgementResult\",\"" + Result[3] + "\"";
+            Result[4] = "\"ManufacturerDate\",\"" + Result[4] + "\"";
+            Result[5] = "\"CycleCount\",\"" + Result[5] + "\"";
+            Result[6] = "\"FullChargeCapacity\",\"" + Result[6] + "\"";
+            Result[7] = "\"DesignCapacity\",\"" + Result[7] + "\"";
+            Result[8] = "\"BatteryCellThermal\",\"" + Result[8] + "\"";
+            Result[9] = "\"BatteryFETThermal\",\"" + Result[9] + "\"";
+            Result[10] = "\"BatteryRSOC\",\"" + Result[10] + "\"";
+            Result[11] = "\"CellVoltage1\",\"" + Result[11] + "\"";
+            Result[12] = "\"CellVoltage2\",\"" + Result[12] + "\"";
+            Result[13] = "\"CellVoltage3\",\"" + Result[13] + "\"";
+            Result[14] = "\"CellVoltage4\",\"" + Result[14] + "\"";
+            Result[15] = "\"PackVoltage\",\"" + Result[15] + "\"";
+            Result[16] = "\"BatteryStatus\",\"" + Result[16] + "\"";
+            Result[17] = "\"SafetyStatus\",\"" + Result[17] + "\"";
+            Result[18] = "\"SafetyAlert\",\"" + Result[18] + "\"";
+            Result[19] = "\"PFStatus\",\"" + Result[19] + "\"";
+            Result[20] = "\"PFAlert\",\"" + Result[20] + "\"";
+            Result[21] = "\"OperationStatus\",\"" + Result[21] + "\"";
+            Result[22] = "\"StopChargingThreshold\",\"" + Result[22] + "\"";
+            Result[23] = "\"RunTime\",\"" + Result[23] + "\"";
+            Result[24] = "\"PowerStatus\",\"" + Result[24] + "\"";
 
             // For file output the tool does not write its own values; it relaunches itself with
             // redirection into Bat_log.txt, and the child runs without -out so it prints to the
@@ -440,23 +437,23 @@ namespace BatteryAgent
             if (output)
             {
                 string exeDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string iniFilePath = Path.Combine(exeDirectory, "Bat_log.txt");
+                string logFilePath = Path.Combine(exeDirectory, "Bat_log.txt");
 
                 string exeName = AppDomain.CurrentDomain.FriendlyName;
                 string exeFilePath = Path.Combine(exeDirectory, exeName);
 
-                if (File.Exists(iniFilePath))
+                if (File.Exists(logFilePath))
                 {
                     if (sdr==false)
                     {
                         // The old log is deleted before the rerun so the file holds a single fresh
                         // run.
-                        string command = "del \""+ iniFilePath + "\" & \"" + exeFilePath + "\" > \"" + iniFilePath + "\"";
+                        string command = "del \""+ logFilePath + "\" & \"" + exeFilePath + "\" > \"" + logFilePath + "\"";
                         RunAsAdmin("cmd.exe /c " + command);
                     }
                     else
                     {
-                        string command = "del \"" + iniFilePath + "\" & \"" + exeFilePath + "\" -sdr > \"" + iniFilePath + "\"";
+                        string command = "del \"" + logFilePath + "\" & \"" + exeFilePath + "\" -sdr > \"" + logFilePath + "\"";
                         RunAsAdmin("cmd.exe /c " + command);
                     }
                 }
@@ -464,12 +461,12 @@ namespace BatteryAgent
                 {
                     if(sdr == false)
                     {
-                        string command = "\"" + exeFilePath + "\" > \"" + iniFilePath + "\"";
+                        string command = "\"" + exeFilePath + "\" > \"" + logFilePath + "\"";
                         RunAsAdmin("cmd.exe /c " + command);
                     }
                     else
                     {
-                        string command = "\"" + exeFilePath + "\" -sdr > \"" + iniFilePath + "\"";
+                        string command = "\"" + exeFilePath + "\" -sdr > \"" + logFilePath + "\"";
                         RunAsAdmin("cmd.exe /c " + command);
                     }
                     
@@ -477,7 +474,7 @@ namespace BatteryAgent
             }
             else
             {
-                foreach (var item in Reault)
+                foreach (var item in Result)
                 {
                     Console.WriteLine(item);
                 }
@@ -588,28 +585,28 @@ namespace BatteryAgent
         /// Returns 32 ints where index i is bit i of data (least significant first), with unused
         /// high positions set to 0.
         /// </summary>
-        public static int[] ConventTheByteToBinaryArray(int data)
+        public static int[] ConvertTheByteToBinaryArray(int data)
         {
-            int[] daringArray = new int[32];
+            int[] binaryArray = new int[32];
 
             // A negative data gives a 32-digit two's-complement string, which still fits the 32
             // slots.
-            int[] otherArray = Convert.ToString(data, 2) // convert to binary string
+            int[] bitArray = Convert.ToString(data, 2) // convert to binary string
                           .PadLeft(8, '0') // pad with 0's
                           .Select(c => int.Parse(c.ToString())) // convert each char to int
                           .ToArray(); // Convert IEnumerable from select to Array        
-            Array.Reverse(otherArray);
+            Array.Reverse(bitArray);
 
-            for (int i = 0; i < otherArray.Length; i++)
+            for (int i = 0; i < bitArray.Length; i++)
             {
-                daringArray[i] = otherArray[i];
+                binaryArray[i] = bitArray[i];
             }
-            for(int i=otherArray.Length; i < daringArray.Length; i++)
+            for(int i=bitArray.Length; i < binaryArray.Length; i++)
             {
-                daringArray[i] = 0;
+                binaryArray[i] = 0;
             }
 
-            return daringArray;
+            return binaryArray;
         }
     }
     public class SystemPowerStatus
