@@ -231,7 +231,7 @@ namespace BatteryAgent
                         if (BatteryStatusBinaryArray[14] == 1 || OCA)
                         { 
                             JudgementResult = "PF";
-                            Result = new string[] { AgentDate.ToString("yyyy/MM/dd HH:mm:ss"), "", "", "PF", "", "", "", "", "", "", "", "", "", "", "", "", BatteryStatus, SafetyStatus, SafetyAlert, PFStatus.ToString(), PFAlert, "", "", "", "" };
+                            Result = new string[] { AgentDate.ToString("yyyy/MM/dd HH:mm:ss"), "", "", "PF", "", "", "", "", "", "", "", "", "", "", "", "", BatteryStatus, SafetyStatus, SafetyAlert, PFStatus, PFAlert, "", "", "", "" };
                             DisplayOrOutput(output, sdr, Result);                            
                         }                        
                         else
@@ -240,7 +240,7 @@ namespace BatteryAgent
                             var nCount = oPeldatixGenericFunctionEx.AccessBatteryRegister_BlockRead(0x21, ref bTextBuff);
                             // The count returned by the block read bounds the loop, and zero bytes
                             // are dropped, so a padded name prints without NUL characters.
-                            for (int i = 0; i < (int)nCount; ++i)
+                            for (int i = 0; i < nCount; ++i)
                             {
                                 if (bTextBuff[i] != 0)
                                 {
@@ -381,7 +381,7 @@ namespace BatteryAgent
                                 JudgementResult = "Green";
                             }
 
-                            Result = new string[] { AgentDate.ToString("yyyy/MM/dd HH:mm:ss"), BatteryName, BatterySerialNumber, JudgementResult, ManufacturerDate.ToString("yyyy/MM/dd"), CycleCount.ToString(), FullChargeCapacity.ToString(), DesignCapacity.ToString(), BatteryCellThermal, BatteryFETThermal, BatteryRSOC.ToString(), CellVoltage1.ToString(), CellVoltage2.ToString(), CellVoltage3.ToString(), CellVoltage4.ToString(), PackVoltage.ToString(), BatteryStatus, SafetyStatus, SafetyAlert, PFStatus.ToString(), PFAlert, OperationStatus.ToString(), StopChargingThreshold.ToString(), RunTime.ToString(), PowerStatus }; 
+                            Result = new string[] { AgentDate.ToString("yyyy/MM/dd HH:mm:ss"), BatteryName, BatterySerialNumber, JudgementResult, ManufacturerDate.ToString("yyyy/MM/dd"), CycleCount.ToString(), FullChargeCapacity.ToString(), DesignCapacity.ToString(), BatteryCellThermal, BatteryFETThermal, BatteryRSOC.ToString(), CellVoltage1.ToString(), CellVoltage2.ToString(), CellVoltage3.ToString(), CellVoltage4.ToString(), PackVoltage.ToString(), BatteryStatus, SafetyStatus, SafetyAlert, PFStatus, PFAlert, OperationStatus, StopChargingThreshold.ToString(), RunTime.ToString(), PowerStatus }; 
 
                             DisplayOrOutput(output, sdr, Result);                                              
                             
