@@ -20,9 +20,9 @@ namespace BatteryDiag.Tests
             MemoryAccess memory = new MemoryAccess();
 
             Assert.True(memory.bMIOSupportWMI20);
-            Assert.Equal(500, memory.RunSMBusCommandAndGetDate("17"));
-            Assert.Equal("Pack 4S1P", memory.RunSMBusCommandAndGetDate("21", 0x20).TrimEnd('\0'));
-            Assert.Equal(new[] { 0x22, 0x11, 0x44, 0x33 }, memory.RunSMBusCommandAndGetPFAndOPerationStatus("53"));
+            Assert.Equal(500, memory.RunSMBusCommandAndGetData("17"));
+            Assert.Equal("Pack 4S1P", memory.RunSMBusCommandAndGetData("21", 0x20).TrimEnd('\0'));
+            Assert.Equal(new[] { 0x22, 0x11, 0x44, 0x33 }, memory.RunSMBusCommandAndGetPFAndOperationStatus("53"));
         }
 
         [Fact]
@@ -31,8 +31,8 @@ namespace BatteryDiag.Tests
             MemoryAccess memory = new MemoryAccess();
             byte[] lockRegister;
 
-            Assert.Equal(-1, memory.RunSMBusCommandAndGetDate("18"));
-            Assert.Equal(new int[4], memory.RunSMBusCommandAndGetPFAndOPerationStatus("55"));
+            Assert.Equal(-1, memory.RunSMBusCommandAndGetData("18"));
+            Assert.Equal(new int[4], memory.RunSMBusCommandAndGetPFAndOperationStatus("55"));
             new MSIWMIACPI2.WmiAcpiLib2().ExecuteWmiMethod(MSIWMIACPI2.WmiAcpiLib2.Methods.ReadEC, 0xbf, new byte[1], out lockRegister);
             Assert.Equal(0, lockRegister[1] & 0x02);
         }

@@ -178,7 +178,7 @@ namespace DormeTec
         /// an unaccepted status. A word whose value is 0 looks the same as a busy bus to the
         /// caller.
         /// </summary>
-        public int RunSMBusCommandAndGetDate(String byCommand)
+        public int RunSMBusCommandAndGetData(String byCommand)
         {
             // i counts outer retries. The outer loop runs while i <= 3, so there are up to four
             // passes. A continue jumps to that condition, which restarts from the idle check.
@@ -510,7 +510,7 @@ namespace DormeTec
         /// 6 in that order. On any failure it returns four zeros, so an all-zero status cannot be
         /// told apart from a failed read.
         /// </summary>
-        public int[] RunSMBusCommandAndGetPFAndOPerationStatus(string byCommand)
+        public int[] RunSMBusCommandAndGetPFAndOperationStatus(string byCommand)
         {
             int i = 0;
             //Add retry
@@ -1266,12 +1266,12 @@ namespace DormeTec
         }
 
         /// <summary>
-        /// Same sequence as RunSMBusCommandAndGetDate, except the transfer is started with 89
+        /// Same sequence as RunSMBusCommandAndGetData, except the transfer is started with 89
         /// instead of 9. It has the same return conventions: 0 if the bus is not idle, -1 after
         /// four failed passes. This WMI path has no try blocks, so library exceptions reach the
         /// caller.
         /// </summary>
-        public int RunSMBusCommandAndGetSlaveDate(String byCommand)
+        public int RunSMBusCommandAndGetSlaveData(String byCommand)
         { 
             
             int i = 0;
@@ -1513,17 +1513,17 @@ namespace DormeTec
         /// <summary>
         /// Block read that returns text, such as manufacturer strings. On the WMI path the text is
         /// the 32 bytes from two 16-byte reads, decoded with the system default code page. On the
-        /// legacy path it is p2 bytes read from offset 4 onward. The method returns "0" if the bus
-        /// is busy, and "SMBUS error" after four passes with an unaccepted status.
+        /// legacy path it is byteCount bytes read from offset 4 onward. The method returns "0" if
+        /// the bus is busy, and "SMBUS error" after four passes with an unaccepted status.
         /// </summary>
-        public string RunSMBusCommandAndGetDate(String p1, int p2)
+        public string RunSMBusCommandAndGetData(String byCommand, int byteCount)
         {
             int i = 0;
             //Add retry
             do
             {
                 uint result = 1;
-                string GetData = "";
+                string ecData = "";
                 if (bMIOSupportWMI20)
                 {
 
@@ -1554,7 +1554,7 @@ namespace DormeTec
 
                     //EC_OFFSET_COMMAND 		0x02
                     Byte wmi_method = 2;
-                    Byte wmi_value = Convert.ToByte(p1, 16);
+                    Byte wmi_value = Convert.ToByte(byCommand, 16);
                     byte[] wmi_input2 = { 0x16, wmi_value };
                     byte[] wmi_output2 = new byte[32];
                     try
@@ -1756,8 +1756,8 @@ namespace DormeTec
                 {
                     SetEC(EC_HIGH, EC_Ram_Address);
                     SetEC(EC_LOW, "0");
-                    GetData = GetEC(EC_DATA, " ");
-                    result = uint.Parse(GetData, System.Globalization.NumberStyles.HexNumber);
+                    ecData = GetEC(EC_DATA, " ");
+                    result = uint.Parse(ecData, System.Globalization.NumberStyles.HexNumber);
                     if (result != 0) { return "0"; }
 
                     SetEC(EC_HIGH, EC_Ram_Address);
@@ -1766,7 +1766,7 @@ namespace DormeTec
 
                     SetEC(EC_HIGH, EC_Ram_Address);
                     SetEC(EC_LOW, "3");
-                    SetEC(EC_DATA, p1);
+                    SetEC(EC_DATA, byCommand);
 
                     //write ioport 0x68 index 24 value 2
                     SetEC(EC_HIGH, EC_Ram_Address);
@@ -1786,8 +1786,8 @@ namespace DormeTec
                         tries++;
                         SetEC(EC_HIGH, EC_Ram_Address);
                         SetEC(EC_LOW, "0");
-                        GetData = GetEC(EC_DATA, " ");
-                        result = uint.Parse(GetData, System.Globalization.NumberStyles.HexNumber);
+                        ecData = GetEC(EC_DATA, " ");
+                        result = uint.Parse(ecData, System.Globalization.NumberStyles.HexNumber);
                     } while (result != 0 && tries <= 10);
 
                     if (result != 0) { return "0"; }
@@ -1795,16 +1795,16 @@ namespace DormeTec
                     //Check SMBus status
                     SetEC(EC_HIGH, EC_Ram_Address);
                     SetEC(EC_LOW, "1");
-                    GetData = GetEC(EC_DATA, " ");
-                    result = uint.Parse(GetData, System.Globalization.NumberStyles.HexNumber);
+                    ecData = GetEC(EC_DATA, " ");
+                    result = uint.Parse(ecData, System.Globalization.NumberStyles.HexNumber);
                     if (result != 128) { return "0"; }
-                    GetData = "";
+                    ecData = "";
 
                     SetEC(EC_HIGH, EC_Ram_Address);
 
-                    // Reads p2 bytes starting at offset 4. If p2 is 0 or less, nothing is read and
-                    // an empty string is returned.
-                    for (int i2 = 1; i2 <= p2; i2++)
+                    // Reads byteCount bytes starting at offset 4. If byteCount is 0 or less, nothing is
+                    // read and an empty string is returned.
+                    for (int i2 = 1; i2 <= byteCount; i2++)
                     {
                         // Offsets 4 to 9 are the same in decimal and hex, so decimal text is used
                         // there. From 10 on, "X2" writes hex. For example, i2 = 7 gives offset 10,
@@ -1817,17 +1817,17 @@ namespace DormeTec
                         {
                             SetEC(EC_LOW, Convert.ToString(i2 + 3));
                         }
-                        GetData = GetData + GetEC(EC_DATA, " ");
+                        ecData = ecData + GetEC(EC_DATA, " ");
                     }
 
-                    StringBuilder ss = new StringBuilder();
+                    StringBuilder text = new StringBuilder();
                     // Each two hex characters become one character code. For example, "4142" gives
                     // "AB". An odd trailing character is dropped.
-                    for (int i2 = 0; i2 <= GetData.Length - 2; i2 += 2)
+                    for (int i2 = 0; i2 <= ecData.Length - 2; i2 += 2)
                     {
-                        ss.Append(Convert.ToString(Convert.ToChar(int.Parse(GetData.Substring(i2, 2), System.Globalization.NumberStyles.HexNumber))));
+                        text.Append(Convert.ToString(Convert.ToChar(int.Parse(ecData.Substring(i2, 2), System.Globalization.NumberStyles.HexNumber))));
                     }
-                    return ss.ToString();
+                    return text.ToString();
                 }
 
             } while (i <= 3);
@@ -1838,7 +1838,7 @@ namespace DormeTec
         /// Same as the text block read above, except the transfer is started with 8B. This WMI path
         /// has no try blocks, so library exceptions reach the caller.
         /// </summary>
-        public string RunSMBusCommandAndGetSlaveDate(string p1, int p2)
+        public string RunSMBusCommandAndGetSlaveData(string byCommand, int byteCount)
         {
 
             int i = 0;
@@ -1846,7 +1846,7 @@ namespace DormeTec
             do
             {
                 uint result = 1;
-                string GetData = "";
+                string ecData = "";
                 if (bMIOSupportWMI20)
                 {
                     //SMBUS check status   	
@@ -1867,9 +1867,9 @@ namespace DormeTec
                     
                     //EC_OFFSET_COMMAND 		0x02
                     Byte wmi_method = 2;
-                    // p1 must be hex text of one byte. Otherwise Convert.ToByte throws, and
+                    // byCommand must be hex text of one byte. Otherwise Convert.ToByte throws, and
                     // nothing here catches it.
-                    Byte wmi_value = Convert.ToByte(p1, 16);
+                    Byte wmi_value = Convert.ToByte(byCommand, 16);
                     byte[] wmi_input2 = { 0x16, wmi_value };
                     byte[] wmi_output2 = new byte[32];
                     for (int repeat = 1; repeat < 10; repeat++)
@@ -2023,8 +2023,8 @@ namespace DormeTec
                 {
                     SetEC(EC_HIGH, EC_Ram_Address);
                     SetEC(EC_LOW, "0");
-                    GetData = GetEC(EC_DATA, " ");
-                    result = uint.Parse(GetData, System.Globalization.NumberStyles.HexNumber);
+                    ecData = GetEC(EC_DATA, " ");
+                    result = uint.Parse(ecData, System.Globalization.NumberStyles.HexNumber);
                     if (result != 0) { return "0"; }
 
                     SetEC(EC_HIGH, EC_Ram_Address);
@@ -2033,7 +2033,7 @@ namespace DormeTec
 
                     SetEC(EC_HIGH, EC_Ram_Address);
                     SetEC(EC_LOW, "3");
-                    SetEC(EC_DATA, p1);
+                    SetEC(EC_DATA, byCommand);
 
                     SetEC(EC_HIGH, EC_Ram_Address);
                     SetEC(EC_LOW, "24");
@@ -2052,8 +2052,8 @@ namespace DormeTec
                         tries++;
                         SetEC(EC_HIGH, EC_Ram_Address);
                         SetEC(EC_LOW, "0");
-                        GetData = GetEC(EC_DATA, " ");
-                        result = uint.Parse(GetData, System.Globalization.NumberStyles.HexNumber);
+                        ecData = GetEC(EC_DATA, " ");
+                        result = uint.Parse(ecData, System.Globalization.NumberStyles.HexNumber);
                     } while (result != 0 && tries <= 10);
 
                     if (result != 0) { return "0"; }
@@ -2061,16 +2061,16 @@ namespace DormeTec
                     //Check SMBus status
                     SetEC(EC_HIGH, EC_Ram_Address);
                     SetEC(EC_LOW, "1");
-                    GetData = GetEC(EC_DATA, " ");
-                    result = uint.Parse(GetData, System.Globalization.NumberStyles.HexNumber);
+                    ecData = GetEC(EC_DATA, " ");
+                    result = uint.Parse(ecData, System.Globalization.NumberStyles.HexNumber);
                     if (result != 128) { return "0"; }
-                    GetData = "";
+                    ecData = "";
 
                     SetEC(EC_HIGH, EC_Ram_Address);
 
-                    // Reads p2 bytes from offset 4 upward. From offset 10 on, the offset is
+                    // Reads byteCount bytes from offset 4 upward. From offset 10 on, the offset is
                     // written as two hex digits, for example "0C" for i2 = 9.
-                    for (int i2 = 1; i2 <= p2; i2++)
+                    for (int i2 = 1; i2 <= byteCount; i2++)
                     {
                         if (i2 + 3 >= 10)
                         {
@@ -2080,17 +2080,17 @@ namespace DormeTec
                         {
                             SetEC(EC_LOW, Convert.ToString(i2 + 3));
                         }
-                        GetData = GetData + GetEC(EC_DATA, " ");
+                        ecData = ecData + GetEC(EC_DATA, " ");
                     }
 
-                    StringBuilder ss = new StringBuilder();
+                    StringBuilder text = new StringBuilder();
                     // Each two hex characters become one character. For example, "4D53" gives
                     // "MS".
-                    for (int i2 = 0; i2 <= GetData.Length - 2; i2 += 2)
+                    for (int i2 = 0; i2 <= ecData.Length - 2; i2 += 2)
                     {
-                        ss.Append(Convert.ToString(Convert.ToChar(int.Parse(GetData.Substring(i2, 2), System.Globalization.NumberStyles.HexNumber))));
+                        text.Append(Convert.ToString(Convert.ToChar(int.Parse(ecData.Substring(i2, 2), System.Globalization.NumberStyles.HexNumber))));
                     }
-                    return ss.ToString();
+                    return text.ToString();
                 }
 
             } while (i <= 3);

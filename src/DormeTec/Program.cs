@@ -266,7 +266,7 @@ namespace DormeTec {
                 // check PF status is no alarm or not
                 int[] byteArrayInt;
                 //PFStatus
-                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOPerationStatus("53");
+                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOperationStatus("53");
                 // The buffer holds exactly four bytes. A reply with more elements throws and the
                 // run becomes Error. Reversing on little-endian hardware makes element 0 the most
                 // significant byte. For example, {0x01,0,0,0} becomes 0x01000000.
@@ -282,7 +282,7 @@ namespace DormeTec {
                 PFStatus = BitConverter.ToInt32(bytes, 0);
 
                 //Operation Status
-                int[] operationArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOPerationStatus("54");
+                int[] operationArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOperationStatus("54");
                 bytes = new byte[4];
                 for (int i = 0; i < operationArrayInt.Length; i++)
                 {
@@ -295,8 +295,7 @@ namespace DormeTec {
                 // Only the first element is kept for the report. Bit 0x10 of that element alone
                 // decides the PF check below.
                 OperationStatus = operationArrayInt[0];
-                int inint_Operation_SEC = 0;
-                inint_Operation_SEC = operationArrayInt[0] & 0x10;
+                int operationSEC = operationArrayInt[0] & 0x10;
 
                 // Any nonzero byte in the PF status ends the run as PF straight away. Fields read
                 // later in this method then stay "" in the report. A clean status is stored as 0.
@@ -312,13 +311,13 @@ namespace DormeTec {
 
                 // The same early PF return applies when the operation-status bit is set. The
                 // safety fields are never read in that case.
-                if (inint_Operation_SEC != 0)
+                if (operationSEC != 0)
                 {
                     result = "PF";
                     return result;
                 }
                 //SafetyStatus
-                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOPerationStatus("51");
+                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOperationStatus("51");
                 bytes = new byte[4];
                 for (int i = 0; i < byteArrayInt.Length; i++)
                 {
@@ -331,7 +330,7 @@ namespace DormeTec {
                 SafetyStatus = BitConverter.ToInt32(bytes, 0);
 
                 //SafetyAlert
-                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOPerationStatus("50");
+                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOperationStatus("50");
                 bytes = new byte[4];
                 for (int i = 0; i < byteArrayInt.Length; i++)
                 {
@@ -344,7 +343,7 @@ namespace DormeTec {
                 SafetyAlert = BitConverter.ToInt32(bytes, 0);
 
                 //PFAlert
-                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOPerationStatus("52");
+                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOperationStatus("52");
                 bytes = new byte[4];
                 for (int i = 0; i < byteArrayInt.Length; i++)
                 {
@@ -357,7 +356,7 @@ namespace DormeTec {
                 PFAlert = BitConverter.ToInt32(bytes, 0);
 
                 //Run Time        
-                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOPerationStatus("0062");
+                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOperationStatus("0062");
                 bytes = new byte[4];
                 for (int i = 0; i < byteArrayInt.Length; i++)
                 {
@@ -369,7 +368,7 @@ namespace DormeTec {
                 }
                 RunTime = "NA";
 
-                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOPerationStatus("0072");
+                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOperationStatus("0072");
                 bytes = new byte[4];
                 for (int i = 0; i < byteArrayInt.Length; i++)
                 {
@@ -381,7 +380,7 @@ namespace DormeTec {
                 }
                 BatteryCellThermal = "NA";
 
-                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOPerationStatus("0072");
+                byteArrayInt = m_MemIO.RunSMBusCommandAndGetPFAndOperationStatus("0072");
                 bytes = new byte[4];
                 for (int i = 0; i < byteArrayInt.Length; i++)
                 {
@@ -397,13 +396,13 @@ namespace DormeTec {
                 // month and bits 9-15 the years since 1980. The binary string is reversed so that
                 // array index equals bit number. For example, 20657 = (40<<9)|(5<<5)|17 gives
                 // "2020/5/17".
-                int[] byteArrayInt_Array = Convert.ToString(m_MemIO.RunSMBusCommandAndGetDate("1b"), 2).PadLeft(16, '0')
+                int[] byteArrayInt_Array = Convert.ToString(m_MemIO.RunSMBusCommandAndGetData("1b"), 2).PadLeft(16, '0')
                 .Select(c => int.Parse(c.ToString())).ToArray();
 
                 Array.Reverse(byteArrayInt_Array);
 
                 int[] Manufacturerday_Array = new int[5];
-                int[] ManufacturermMonth_Array = new int[4];
+                int[] ManufacturerMonth_Array = new int[4];
                 int[] ManufacturerYear_Array = new int[7];
                 String dayBits = "";
                 String monthBits = "";
@@ -417,8 +416,8 @@ namespace DormeTec {
 
                 for (int i = 0; i <= 3; i++)
                 {
-                    ManufacturermMonth_Array[i] = byteArrayInt_Array[i + 5];
-                    monthBits += ManufacturermMonth_Array[i];
+                    ManufacturerMonth_Array[i] = byteArrayInt_Array[i + 5];
+                    monthBits += ManufacturerMonth_Array[i];
                 }
 
                 for (int i = 0; i <= 6; i++)
@@ -445,20 +444,20 @@ namespace DormeTec {
 
                 // These reads are boxed ints. The (int)CycleCount cast further down relies on
                 // that, and any other boxed type would throw and give Error.
-                CycleCount = m_MemIO.RunSMBusCommandAndGetDate("17");
-                FullChargeCapacity = m_MemIO.RunSMBusCommandAndGetDate("10");
-                DesignCapacity = m_MemIO.RunSMBusCommandAndGetDate("18");
-                int batteryStatusValue = m_MemIO.RunSMBusCommandAndGetDate("16");
+                CycleCount = m_MemIO.RunSMBusCommandAndGetData("17");
+                FullChargeCapacity = m_MemIO.RunSMBusCommandAndGetData("10");
+                DesignCapacity = m_MemIO.RunSMBusCommandAndGetData("18");
+                int batteryStatusValue = m_MemIO.RunSMBusCommandAndGetData("16");
                 BatteryStatus = batteryStatusValue;
-                CellVoltage1 = m_MemIO.RunSMBusCommandAndGetDate("3f");
-                CellVoltage2 = m_MemIO.RunSMBusCommandAndGetDate("3e");
-                CellVoltage3 = m_MemIO.RunSMBusCommandAndGetDate("3d");
-                CellVoltage4 = m_MemIO.RunSMBusCommandAndGetDate("3c");
+                CellVoltage1 = m_MemIO.RunSMBusCommandAndGetData("3f");
+                CellVoltage2 = m_MemIO.RunSMBusCommandAndGetData("3e");
+                CellVoltage3 = m_MemIO.RunSMBusCommandAndGetData("3d");
+                CellVoltage4 = m_MemIO.RunSMBusCommandAndGetData("3c");
 
-                BatterySerialNumber = m_MemIO.RunSMBusCommandAndGetDate("1c");
+                BatterySerialNumber = m_MemIO.RunSMBusCommandAndGetData("1c");
 
-                PackVoltage = m_MemIO.RunSMBusCommandAndGetDate("09");
-                BatteryName = m_MemIO.RunSMBusCommandAndGetDate("21", 0x20);
+                PackVoltage = m_MemIO.RunSMBusCommandAndGetData("09");
+                BatteryName = m_MemIO.RunSMBusCommandAndGetData("21", 0x20);
                 // A failed name read comes back as the text "SMBUS error" rather than as an
                 // exception.
                 if (BatteryName.ToString() == "SMBUS error")
@@ -530,7 +529,7 @@ namespace DormeTec {
                 {
                 }
 
-                BatteryRSOC = m_MemIO.RunSMBusCommandAndGetDate("0d");
+                BatteryRSOC = m_MemIO.RunSMBusCommandAndGetData("0d");
 
                 //check battery on the safety side
                 double judge_year = 0;
@@ -549,10 +548,10 @@ namespace DormeTec {
                 // This is full-charge capacity as a percent of design. For example, 4200 * 100 /
                 // 6000 = 70. A design capacity of 0 yields Infinity or NaN rather than an
                 // exception. A failed read (-1) of either capacity gives -1, judged Error.
-                double bJ_FC = ((int)FullChargeCapacity == -1 || (int)DesignCapacity == -1) ? -1 : ((Convert.ToDouble(FullChargeCapacity) * 100) / Convert.ToDouble(DesignCapacity));
+                double capacityPercent = ((int)FullChargeCapacity == -1 || (int)DesignCapacity == -1) ? -1 : ((Convert.ToDouble(FullChargeCapacity) * 100) / Convert.ToDouble(DesignCapacity));
 
                 // A failed name read stays Error; the matrix does not overrule it.
-                String thresholdResult = (result == "Error") ? "Error" : CheckBatteryThresholdMatrix((int)CycleCount, bJ_FC, batteryStatusValue, judge_year);
+                String thresholdResult = (result == "Error") ? "Error" : CheckBatteryThresholdMatrix((int)CycleCount, capacityPercent, batteryStatusValue, judge_year);
 
                 if (thresholdResult == "OK")
                 {
@@ -581,139 +580,137 @@ namespace DormeTec {
 
         /// <summary>
         /// The first part maps cycle count and capacity to a level: 0 = OK, 1 = Yellow, 2 = Red.
-        /// With the default thresholds the bands work out as follows:
         /// </summary>
-        private static String CheckBatteryThresholdMatrix(int cycleCount, double bJ_FC, int batteryStatus_int, double judge_year)
+        private static String CheckBatteryThresholdMatrix(int cycleCount, double capacityPercent, int batteryStatus_int, double judge_year)
         {
-            //cycleCount, bJ_FC, batteryStatus_int, judge_year
             String resultValue = "";
 
-            int i_cycleCount = 0;
+            int cycleCountLevel = 0;
             // -1 in any input means the reading failed, and that yields Error before any threshold
             // is applied.
-            if (cycleCount == -1 || bJ_FC == -1 || batteryStatus_int == -1)
+            if (cycleCount == -1 || capacityPercent == -1 || batteryStatus_int == -1)
             {
                 return "Error";
             }
             else if (cycleCount >= ReplaceThresholdCyclecount)
             {
-                i_cycleCount = 0x02;
+                cycleCountLevel = 0x02;
             }
             else if (cycleCount >= ANDReplaceThresholdCyclecount)
             {
                 // The order of the capacity tests matters. Each test is only reached when the
                 // value is above all earlier limits, so the limits must rise from Replace to
                 // ANDWarning. A NaN capacity matches no test and stays at level 0.
-                if (bJ_FC <= ReplaceThresholdCapacity)
+                if (capacityPercent <= ReplaceThresholdCapacity)
                 {
-                    i_cycleCount = 0x02;
+                    cycleCountLevel = 0x02;
                 }
-                else if (bJ_FC <= ANDReplaceThresholdCapacity)
+                else if (capacityPercent <= ANDReplaceThresholdCapacity)
                 {
-                    i_cycleCount = 0x02;
+                    cycleCountLevel = 0x02;
                 }
-                else if (bJ_FC <= WarningThresholdCapacity)
+                else if (capacityPercent <= WarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
-                else if (bJ_FC <= ANDWarningThresholdCapacity)
+                else if (capacityPercent <= ANDWarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
-                else if (bJ_FC > ANDWarningThresholdCapacity)
+                else if (capacityPercent > ANDWarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
             }
             else if (cycleCount >= WarningThresholdCyclecount)
             {
-                if (bJ_FC <= ReplaceThresholdCapacity)
+                if (capacityPercent <= ReplaceThresholdCapacity)
                 {
-                    i_cycleCount = 0x02;
+                    cycleCountLevel = 0x02;
                 }
-                else if (bJ_FC <= ANDReplaceThresholdCapacity)
+                else if (capacityPercent <= ANDReplaceThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
-                else if (bJ_FC <= WarningThresholdCapacity)
+                else if (capacityPercent <= WarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
-                else if (bJ_FC <= ANDWarningThresholdCapacity)
+                else if (capacityPercent <= ANDWarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
-                else if (bJ_FC > ANDWarningThresholdCapacity)
+                else if (capacityPercent > ANDWarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
             }
             else if (cycleCount >= ANDWarningThresholdCyclecount)
             {
-                if (bJ_FC <= ReplaceThresholdCapacity)
+                if (capacityPercent <= ReplaceThresholdCapacity)
                 {
-                    i_cycleCount = 0x02;
+                    cycleCountLevel = 0x02;
                 }
-                else if (bJ_FC <= ANDReplaceThresholdCapacity)
+                else if (capacityPercent <= ANDReplaceThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
-                else if (bJ_FC <= WarningThresholdCapacity)
+                else if (capacityPercent <= WarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
-                else if (bJ_FC <= ANDWarningThresholdCapacity)
+                else if (capacityPercent <= ANDWarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
-                else if (bJ_FC > ANDWarningThresholdCapacity)
+                else if (capacityPercent > ANDWarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x0;
+                    cycleCountLevel = 0x0;
                 }
             }
             else if (cycleCount < ANDWarningThresholdCyclecount)
             {
-                if (bJ_FC <= ReplaceThresholdCapacity)
+                if (capacityPercent <= ReplaceThresholdCapacity)
                 {
-                    i_cycleCount = 0x02;
+                    cycleCountLevel = 0x02;
                 }
-                else if (bJ_FC <= ANDReplaceThresholdCapacity)
+                else if (capacityPercent <= ANDReplaceThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
-                else if (bJ_FC <= WarningThresholdCapacity)
+                else if (capacityPercent <= WarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x01;
+                    cycleCountLevel = 0x01;
                 }
-                else if (bJ_FC <= ANDWarningThresholdCapacity)
+                else if (capacityPercent <= ANDWarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x0;
+                    cycleCountLevel = 0x0;
                 }
-                else if (bJ_FC > ANDWarningThresholdCapacity)
+                else if (capacityPercent > ANDWarningThresholdCapacity)
                 {
-                    i_cycleCount = 0x0;
+                    cycleCountLevel = 0x0;
                 }
             }
 
 
-            int i_judge_year = 0;
+            int judgeYearLevel = 0;
             // Age has its own level: at least ReplaceThresholdManufacturerdate years is 2 and at
             // least WarningThresholdManufacturerdate years is 1. The defaults are 7 and 6.
             if (judge_year >= ReplaceThresholdManufacturerdate)
             {
-                i_judge_year = 0x02;
+                judgeYearLevel = 0x02;
             }
             else if (judge_year >= WarningThresholdManufacturerdate)
             {
-                i_judge_year = 0x01;
+                judgeYearLevel = 0x01;
             }
             else if (judge_year < WarningThresholdManufacturerdate)
             {
-                i_judge_year = 0x0;
+                judgeYearLevel = 0x0;
             }
 
             //get thresholdEvaluationMatrix
-            int thresholdEvaluationMatrix = i_cycleCount | i_judge_year;
+            int thresholdEvaluationMatrix = cycleCountLevel | judgeYearLevel;
 
             if (thresholdEvaluationMatrix == 0x0)
             {
