@@ -34,9 +34,7 @@ namespace DormeTec
         }
         public LogWriter()
         {
-            AssemblyName assemblyName = Assembly.GetExecutingAssembly().GetName();
             mFormatProvider = new CultureInfo("en-us");
-            string dailyNow = DateTime.Now.ToString("yyyy-MM-dd", mFormatProvider);
             mFilename = "EPS.log";
             // Default folder is the one holding the executing assembly, so the log sits beside the
             // program.

@@ -431,7 +431,7 @@ namespace DormeTec
                     }
                     // Only the first two bytes are used, read little-endian. For example, 34 12
                     // gives 0x1234, which is 4660.
-                    return ((int)BitConverter.ToUInt16(wordRes, 0));
+                    return BitConverter.ToUInt16(wordRes, 0);
                 }
                 else
                 {
@@ -1445,7 +1445,7 @@ namespace DormeTec
                         }
                     }
                     // Little-endian: the first two bytes of the stitched buffer make the result.
-                    return ((int)BitConverter.ToUInt16(wordRes, 0));
+                    return BitConverter.ToUInt16(wordRes, 0);
                 }
                 else
                 {
@@ -1750,7 +1750,7 @@ namespace DormeTec
                     String buff = Encoding.Default.GetString(wordRes);
                     buff = buff.Trim();
 
-                    return Convert.ToString(buff);
+                    return buff;
                 }
                 else
                 {
@@ -1825,7 +1825,7 @@ namespace DormeTec
                     // "AB". An odd trailing character is dropped.
                     for (int i2 = 0; i2 <= ecData.Length - 2; i2 += 2)
                     {
-                        text.Append(Convert.ToString(Convert.ToChar(int.Parse(ecData.Substring(i2, 2), System.Globalization.NumberStyles.HexNumber))));
+                        text.Append(Convert.ToChar(int.Parse(ecData.Substring(i2, 2), System.Globalization.NumberStyles.HexNumber)));
                     }
                     return text.ToString();
                 }
@@ -2017,7 +2017,7 @@ namespace DormeTec
                     String buff = Encoding.Default.GetString(wordRes);
                     buff = buff.Trim();
 
-                    return Convert.ToString(buff);
+                    return buff;
                 }
                 else
                 {
@@ -2088,7 +2088,7 @@ namespace DormeTec
                     // "MS".
                     for (int i2 = 0; i2 <= ecData.Length - 2; i2 += 2)
                     {
-                        text.Append(Convert.ToString(Convert.ToChar(int.Parse(ecData.Substring(i2, 2), System.Globalization.NumberStyles.HexNumber))));
+                        text.Append(Convert.ToChar(int.Parse(ecData.Substring(i2, 2), System.Globalization.NumberStyles.HexNumber)));
                     }
                     return text.ToString();
                 }

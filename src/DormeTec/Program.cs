@@ -153,10 +153,9 @@ namespace DormeTec {
                 Environment.Exit(1);
             }
 
-            int batteryChargeStatus = Convert.ToInt32(SystemInformation.PowerStatus.BatteryChargeStatus);
-            // 128 is BatteryChargeStatus.NoSystemBattery and 255 is Unknown. In both cases there
-            // is no battery to diagnose.
-            if ((batteryChargeStatus == 128) || (batteryChargeStatus == 255))
+            BatteryChargeStatus batteryChargeStatus = SystemInformation.PowerStatus.BatteryChargeStatus;
+            // In both cases there is no battery to diagnose.
+            if ((batteryChargeStatus == BatteryChargeStatus.NoSystemBattery) || (batteryChargeStatus == BatteryChargeStatus.Unknown))
             {
                 SetLogConfigAndLog(showConsole, "Error", logPath);
                 Environment.Exit(1);
@@ -555,19 +554,19 @@ namespace DormeTec {
 
                 if (thresholdResult == "OK")
                 {
-                    result = "" + "Green";
+                    result = "Green";
                 }
                 else if (thresholdResult == "Yellow")
                 {
-                    result = "" + "Yellow";
+                    result = "Yellow";
                 }
                 else if (thresholdResult == "Red")
                 {
-                    result = "" + "Red";
+                    result = "Red";
                 }
                 else
                 {
-                    result = "" + "Error";
+                    result = "Error";
                 }
 
             }
