@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using System.Reflection;
-using System.Globalization;
 
 namespace DormeTec
 {
@@ -16,7 +15,6 @@ namespace DormeTec
         private readonly string mPath;
         private string mFullPath;
         private readonly string mCallerName;
-        private readonly CultureInfo mFormatProvider;
 
         private static LogWriter __globalInstance;
         public static LogWriter GlobalInstance
@@ -34,7 +32,6 @@ namespace DormeTec
         }
         public LogWriter()
         {
-            mFormatProvider = new CultureInfo("en-us");
             mFilename = "EPS.log";
             // Default folder is the one holding the executing assembly, so the log sits beside the
             // program.
